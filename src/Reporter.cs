@@ -525,7 +525,7 @@ namespace NationalInstruments.Skyline.TestMonitorClient
             // A status is mapped only when it is both a localization key and a StatusType name;
             // anything else is sent as CUSTOM, keeping its raw text.
             if (_localizedStatusStringBindings.TryGetValue(status, out var statusName) == true &&
-                Enum.TryParse<StatusType>(status, out resultType))
+                Enum.TryParse<StatusType>(status, true, out resultType))
             {
                 status = statusName;
             }

@@ -28,7 +28,7 @@ namespace NationalInstruments.Skyline.TestMonitorClient
         /// <param name="result">The <see cref="ResultCreateRequest"/> that represents the UUT instance's test outcome.</param>
         /// <param name="hostname">The name of the computer that performed the test</param>
         /// <param name="initialStatus">The initial status of the test socket.</param>
-        public SocketStatusManager(string resultId, ResultCreateRequest result, string hostname, StatusType initialStatus = StatusType.Running)
+        public SocketStatusManager(string resultId, ResultCreateRequest result, string hostname, StatusType initialStatus = StatusType.RUNNING)
         {
             // Set before the feature check so CurrentStatus reads back correctly even when no tag
             // is ever published.
