@@ -293,6 +293,7 @@ namespace NationalInstruments.Skyline.MessageBus
 namespace NationalInstruments.Skyline.MessageBus.AmqpApi
 {
     using NationalInstruments.Skyline.SkylineMessageLibrary;
+    using NationalInstruments.Skyline.SkylineMessageLibrary.TestMonitorMessages;
 
     /// <summary>
     /// The in-process exchange: it holds the services behind the bus, made anew by each
@@ -302,9 +303,12 @@ namespace NationalInstruments.Skyline.MessageBus.AmqpApi
     {
         private static BusService[] _services = new BusService[0];
 
+        public static TestMonitorService TestMonitor { get; private set; }
+
         internal static void Start()
         {
-            _services = new BusService[0];
+            TestMonitor = new TestMonitorService();
+            _services = new BusService[] { TestMonitor };
         }
 
         /// <summary>
