@@ -293,6 +293,7 @@ namespace NationalInstruments.Skyline.MessageBus
 namespace NationalInstruments.Skyline.MessageBus.AmqpApi
 {
     using NationalInstruments.Skyline.SkylineMessageLibrary;
+    using NationalInstruments.Skyline.SkylineMessageLibrary.TagInfoMessages;
     using NationalInstruments.Skyline.SkylineMessageLibrary.TestMonitorMessages;
 
     /// <summary>
@@ -304,11 +305,13 @@ namespace NationalInstruments.Skyline.MessageBus.AmqpApi
         private static BusService[] _services = new BusService[0];
 
         public static TestMonitorService TestMonitor { get; private set; }
+        public static TagService Tags { get; private set; }
 
         internal static void Start()
         {
             TestMonitor = new TestMonitorService();
-            _services = new BusService[] { TestMonitor };
+            Tags = new TagService();
+            _services = new BusService[] { TestMonitor, Tags };
         }
 
         /// <summary>
