@@ -1,6 +1,7 @@
 // The example: plays the test executive's part for one test socket. It loads the plug-in's
 // options, then calls Reporter in the order the plug-in does with a UUT and the step results read
-// from a text file, and prints the result ID and any error.
+// from a text file (uploading the files they attach) and an optional report file, and prints the
+// result ID, each attached file's ID and any error.
 using System;
 using System.Globalization;
 using System.IO;
@@ -12,7 +13,7 @@ namespace NationalInstruments.Skyline.TestMonitorClient.Example
     static class Program
     {
         private const PropertyOptions NoOptions = PropertyOptions.PropOption_NoOptions;
-        private const string Usage = "usage: mono Example.exe STEPS_FILE [ReportData=false] [UploadReportFile=false] [SetSystemStatusTags=false]";
+        private const string Usage = "usage: mono Example.exe STEPS_FILE [REPORT_FILE] [ReportData=false] [UploadReportFile=false] [SetSystemStatusTags=false]";
 
         static int Main(string[] args)
         {
@@ -80,6 +81,10 @@ namespace NationalInstruments.Skyline.TestMonitorClient.Example
                     return 1;
                 }
 
+                if (files.Length > 1)
+                {
+                    TrackReport(reporter, files[1]);
+                }
                 reporter.ProcessResultsFile();
                 return 0;
             }
@@ -100,8 +105,24 @@ namespace NationalInstruments.Skyline.TestMonitorClient.Example
         }
 
         /// <summary>
-        /// Reads one step result a line: id | parent id | name | status | values,
-        /// where values are "value,low,high,units" separated by ';'.
+        /// Hands the report's path to the plug-in as the report generator's path for socket 0.
+        /// </summary>
+        private static void TrackReport(Reporter reporter, string reportPath)
+        {
+            var reportGenerator = new PropertyObject();
+            reportGenerator.SetValString("Base.SequenceFileName", NoOptions, "NI_ReportGenerator.seq");
+            reportGenerator.SetValString("PluginSpecific.RuntimeVariables.PerSocket.Socket0.Path", NoOptions, Path.GetFullPath(reportPath));
+            var plugins = new PropertyObject();
+            plugins.SetPropertyObjectByOffset(0, NoOptions, reportGenerator);
+            var runtimeVariables = new PropertyObject();
+            runtimeVariables.SetValString("CurrentRunId", NoOptions, reporter.GetCurrentResultId());
+            reporter.TrackReportPath(plugins, runtimeVariables, 0);
+        }
+
+        /// <summary>
+        /// Reads one step result a line: id | parent id | name | status | values | file to attach,
+        /// where values are "value,low,high,units" separated by ';' and the file's path is relative
+        /// to the steps file.
         /// </summary>
         private static void ReadSteps(string path, PropertyObject steps, PropertyObject parentIds)
         {
@@ -127,6 +148,14 @@ namespace NationalInstruments.Skyline.TestMonitorClient.Example
                     measurement.SetValString("Status", NoOptions, fields[3]);
                     SetValue(measurement, values[j].Split(','), "Data", "Data");
                     step.SetPropertyObject("Measurement." + measurement.Name, NoOptions, measurement);
+                }
+                if (fields.Length > 5 && fields[5].Length > 0)
+                {
+                    var fileId = CustomFileUploadSingleton.Instance.Upload(Path.Combine(Path.GetDirectoryName(Path.GetFullPath(path)), fields[5]));
+                    Console.WriteLine($"File ID ({fields[5]}): {fileId}");
+                    var additionalResults = new PropertyObject();
+                    additionalResults.SetPropertyObjectByOffset(0, NoOptions, new PropertyObject("NI.SYSTEMLINK.TESTMONITOR.FILE", fileId));
+                    step.SetPropertyObject("AdditionalResults", NoOptions, additionalResults);
                 }
                 steps.SetPropertyObjectByOffset(i, NoOptions, step);
                 parentIds.SetPropertyObjectByOffset(i, NoOptions, new PropertyObject("", int.Parse(fields[1], CultureInfo.InvariantCulture)));

@@ -292,6 +292,7 @@ namespace NationalInstruments.Skyline.MessageBus
 
 namespace NationalInstruments.Skyline.MessageBus.AmqpApi
 {
+    using NationalInstruments.Skyline.FileIngestion.FileIngestionMessages;
     using NationalInstruments.Skyline.SkylineMessageLibrary;
     using NationalInstruments.Skyline.SkylineMessageLibrary.TagInfoMessages;
     using NationalInstruments.Skyline.SkylineMessageLibrary.TestMonitorMessages;
@@ -306,12 +307,14 @@ namespace NationalInstruments.Skyline.MessageBus.AmqpApi
 
         public static TestMonitorService TestMonitor { get; private set; }
         public static TagService Tags { get; private set; }
+        public static FileIngestionService Files { get; private set; }
 
         internal static void Start()
         {
             TestMonitor = new TestMonitorService();
             Tags = new TagService();
-            _services = new BusService[] { TestMonitor, Tags };
+            Files = new FileIngestionService();
+            _services = new BusService[] { TestMonitor, Tags, Files };
         }
 
         /// <summary>
