@@ -235,7 +235,8 @@ namespace NationalInstruments.Skyline.MessageBus
         }
 
         /// <summary>
-        /// Returns the service's reply, or null when no reply comes.
+        /// Returns the service's reply, or null when no reply comes. In process, a reply comes at
+        /// once or never, so the timeout is not waited for.
         /// </summary>
         public GenericMessage PublishSynchronousMessage(GenericMessage message, int timeoutMilliseconds = 30000) => Publish(message);
 
@@ -252,7 +253,8 @@ namespace NationalInstruments.Skyline.MessageBus
         }
 
         /// <summary>
-        /// Sends a message that expects no reply.
+        /// Sends a message that expects no reply; nothing is stored on the way, so the flag changes
+        /// nothing here.
         /// </summary>
         public void PublishRoutedMessage(GenericMessage message, bool persistent) => Publish(message);
 
