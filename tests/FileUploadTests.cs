@@ -28,17 +28,12 @@ namespace NationalInstruments.Skyline.TestMonitorClient.Tests
         {
             var reportGenerator = new PropertyObject();
             reportGenerator.SetValString("Base.SequenceFileName", NoOptions, "NI_ReportGenerator.seq");
-            var perSocket = new PropertyObject();
-            perSocket.SetPropertyObjectByOffset(0, NoOptions, new PropertyObject());
-            perSocket.SetPropertyObjectByOffset(1, NoOptions, new PropertyObject());
-            perSocket.GetPropertyObjectByOffset(1).SetValString("Path", NoOptions, reportPath);
-            reportGenerator.SetPropertyObject("PluginSpecific.RuntimeVariables.PerSocket", NoOptions, perSocket);
+            var socket1 = new PropertyObject();
+            socket1.SetValString("Path", NoOptions, reportPath);
+            reportGenerator.SetPropertyObject("PluginSpecific.RuntimeVariables.PerSocket", NoOptions, Host.Array("", new PropertyObject(), socket1));
             var otherPlugin = new PropertyObject();
             otherPlugin.SetValString("Base.SequenceFileName", NoOptions, "Other.seq");
-            var plugins = new PropertyObject();
-            plugins.SetPropertyObjectByOffset(0, NoOptions, new PropertyObject("", 1));
-            plugins.SetPropertyObjectByOffset(1, NoOptions, otherPlugin);
-            plugins.SetPropertyObjectByOffset(2, NoOptions, reportGenerator);
+            var plugins = Host.Array("", new PropertyObject("", 1), otherPlugin, reportGenerator);
             var runtimeVariables = new PropertyObject();
             runtimeVariables.SetValString("CurrentRunId", NoOptions, host.Reporter.GetCurrentResultId());
             host.Reporter.TrackReportPath(plugins, runtimeVariables, 1);

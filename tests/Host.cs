@@ -72,6 +72,16 @@ namespace NationalInstruments.Skyline.TestMonitorClient.Tests
             Assert.False(errorOccurred);
         }
 
+        public static PropertyObject Array(string name, params PropertyObject[] elements)
+        {
+            var array = new PropertyObject(name);
+            for (var i = 0; i < elements.Length; i++)
+            {
+                array.SetPropertyObjectByOffset(i, NoOptions, elements[i]);
+            }
+            return array;
+        }
+
         public static PropertyObject Step(int id, string name, string status, double totalTime = 0.5)
         {
             var step = new PropertyObject();

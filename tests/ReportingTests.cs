@@ -14,16 +14,6 @@ namespace NationalInstruments.Skyline.TestMonitorClient.Tests
     {
         private const PropertyOptions NoOptions = PropertyOptions.PropOption_NoOptions;
 
-        private static PropertyObject Array(string name, params PropertyObject[] elements)
-        {
-            var array = new PropertyObject(name);
-            for (var i = 0; i < elements.Length; i++)
-            {
-                array.SetPropertyObjectByOffset(i, NoOptions, elements[i]);
-            }
-            return array;
-        }
-
         private static PropertyObject Measurement(string name, double data, double low, double high)
         {
             var measurement = new PropertyObject(name);
@@ -98,8 +88,8 @@ namespace NationalInstruments.Skyline.TestMonitorClient.Tests
             {
                 host.Start();
                 var measured = Host.Step(1, "Voltages", "Passed");
-                measured.SetPropertyObject("AdditionalResults", NoOptions, Array("", new PropertyObject("Temperature", 25), new PropertyObject("Fixture", "F1")));
-                measured.SetPropertyObject("Measurement", NoOptions, Array("", Measurement("V1", 5, 4, 6), Measurement("V2", 12, 11, 13)));
+                measured.SetPropertyObject("AdditionalResults", NoOptions, Host.Array("", new PropertyObject("Temperature", 25), new PropertyObject("Fixture", "F1")));
+                measured.SetPropertyObject("Measurement", NoOptions, Host.Array("", Measurement("V1", 5, 4, 6), Measurement("V2", 12, 11, 13)));
                 var numeric = Host.Step(2, "Current", "Failed");
                 numeric.SetValNumber("Numeric", NoOptions, 3);
                 numeric.SetValNumber("Limits.Low", NoOptions, 1);
@@ -138,10 +128,10 @@ namespace NationalInstruments.Skyline.TestMonitorClient.Tests
             {
                 host.Start();
                 var attach = Host.Step(2, "Attach", "Done");
-                attach.SetPropertyObject("AdditionalResults", NoOptions, Array("", new PropertyObject("NI.SYSTEMLINK.TESTMONITOR.FILE", "file-a")));
+                attach.SetPropertyObject("AdditionalResults", NoOptions, Host.Array("", new PropertyObject("NI.SYSTEMLINK.TESTMONITOR.FILE", "file-a")));
                 var main = Host.Step(1, "Main", "Passed", totalTime: 7.5);
-                var fileIds = Array("NI.SYSTEMLINK.TESTMONITOR.FILE", new PropertyObject("", "file-b"), new PropertyObject("", ""), new PropertyObject("", "file-a"));
-                main.SetPropertyObject("AdditionalResults", NoOptions, Array("", fileIds));
+                var fileIds = Host.Array("NI.SYSTEMLINK.TESTMONITOR.FILE", new PropertyObject("", "file-b"), new PropertyObject("", ""), new PropertyObject("", "file-a"));
+                main.SetPropertyObject("AdditionalResults", NoOptions, Host.Array("", fileIds));
 
                 host.Report((attach, 1), (main, 0));
 
