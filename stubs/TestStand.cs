@@ -39,7 +39,10 @@ namespace NationalInstruments.TestStand.Interop.API
 
         public bool GetValBoolean(string lookupString, PropertyOptions options = PropertyOptions.PropOption_NoOptions) => GetValue<bool>(lookupString);
 
-        public void SetValString(string lookupString, PropertyOptions options, string newValue) => FindOrCreate(lookupString)._value = newValue;
+        /// <summary>
+        /// As the host does, a null string is stored as an empty one.
+        /// </summary>
+        public void SetValString(string lookupString, PropertyOptions options, string newValue) => FindOrCreate(lookupString)._value = newValue ?? "";
 
         public void SetValNumber(string lookupString, PropertyOptions options, double newValue) => FindOrCreate(lookupString)._value = newValue;
 

@@ -74,6 +74,22 @@ namespace NationalInstruments.Skyline.TestMonitorClient.Tests
         }
 
         [Fact]
+        public void WithReportDataOffTheReportIsStillStored()
+        {
+            using (var host = new Host(reportData: false, uploadReportFile: true))
+            {
+                host.Start();
+                var path = WriteFile(host, "report.html", 1000);
+                Track(host, path);
+
+                host.Reporter.ProcessResultsFile();
+
+                Assert.Equal(File.ReadAllBytes(path), Assert.Single(Broker.Files.Files.Values).Bytes);
+                Assert.Empty(Broker.TestMonitor.Results);
+            }
+        }
+
+        [Fact]
         public void WithUploadReportFileOffNothingIsTrackedOrSent()
         {
             using (var host = new Host())
