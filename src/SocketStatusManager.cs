@@ -56,7 +56,7 @@ namespace NationalInstruments.Skyline.TestMonitorClient
             _socketStatusTagKeywords = BuildSocketStatusTagKeywords(result);
             // Runs before this socket's own tag is written, so a leftover tag at this socket's
             // path gets the new status on top of any Disabled value.
-            MarkStaleTagsAsDisabled(activeTestSocketCount);
+            MarkStaleTagsAsDisabled(result.SystemId, activeTestSocketCount);
             // Creates the tag and writes the first value in the same call, so the tag exists as
             // soon as the object is constructed.
             CreateOrUpdateSocketStatusTag(_socketStatusTagPath, _currentStatus, _socketStatusTagProperties, _socketStatusTagKeywords);
@@ -72,9 +72,9 @@ namespace NationalInstruments.Skyline.TestMonitorClient
             set
             {
                 _currentStatus = value;
-                // The option is read again on every set. If it was off at construction but is on
-                // now, the ingestion client is null and this call throws.
-                if (GlobalPluginOptions.Instance.SystemStatusTagsFeatureEnabled)
+                // The option is read again on every set. If it was off at construction, there is
+                // no ingestion client and nothing is published until the next result.
+                if (GlobalPluginOptions.Instance.SystemStatusTagsFeatureEnabled && _tagIngestion != null)
                 {
                     CreateOrUpdateSocketStatusTag(_socketStatusTagPath,
                         _currentStatus,
@@ -154,11 +154,16 @@ namespace NationalInstruments.Skyline.TestMonitorClient
         /// <summary>
         /// Marks any stale tags as disabled by searching for the Socket Status tag and all nitmTestSocketIndex fields greater than or equal to nitmTestSocketCount
         /// </summary>
+        /// <param name="systemId">The system whose tags may be disabled.</param>
         /// <param name="activeTestSocketsPropertyValue">The number of active test sockets, as text.</param>
-        private void MarkStaleTagsAsDisabled(string activeTestSocketsPropertyValue)
+        private void MarkStaleTagsAsDisabled(string systemId, string activeTestSocketsPropertyValue)
         {
             // The query filters only by keyword, so tags from every system that has the marker are
-            // returned. Tags on other systems can be disabled too.
+            // returned; only those under this system's path prefix are disabled.
+            var systemTagPathPrefix = systemId
+                + TestMonitorClientConstants.StatusTagPathSeparator
+                + TestMonitorClientConstants.StatusTagPathTestMonitorIdentifier
+                + TestMonitorClientConstants.StatusTagPathSeparator;
             var staleTags = _tagIngestion.QueryTagsSynchronous(null, null, new List<string> { TestMonitorClientConstants.StatusTagKeywordIdentifier }, 0, 0, false);
             if (staleTags == null)
             {
@@ -177,10 +182,11 @@ namespace NationalInstruments.Skyline.TestMonitorClient
                 }
 
                 int testSocketIndexInt;
-                // A tag is disabled only when both values parse and its index is at or above the
-                // count. With a count of 2, index 2 is disabled and indexes 0 and 1 are left
-                // alone.
-                if (int.TryParse(activeTestSocketsPropertyValue, out int activeTestSocketsInt) &&
+                // A tag of this system is disabled only when both values parse and its index is at
+                // or above the count. With a count of 2, index 2 is disabled and indexes 0 and 1
+                // are left alone.
+                if (tag.Path.StartsWith(systemTagPathPrefix, StringComparison.Ordinal) &&
+                    int.TryParse(activeTestSocketsPropertyValue, out int activeTestSocketsInt) &&
                     int.TryParse(testSocketIndex, out testSocketIndexInt) &&
                     testSocketIndexInt >= activeTestSocketsInt)
                 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using NationalInstruments.Skyline.MessageBus.AmqpApi;
+using NationalInstruments.Skyline.SkylineMessageLibrary.TagMessageObjects;
 using Xunit;
 
 namespace NationalInstruments.Skyline.TestMonitorClient.Tests
@@ -38,7 +39,7 @@ namespace NationalInstruments.Skyline.TestMonitorClient.Tests
         }
 
         [Fact]
-        public void TagsOfSocketsAtOrPastTheNewCountAreDisabled()
+        public void OnlyThisSystemsTagsAtOrPastTheNewCountAreDisabled()
         {
             using (var host = new Host(setSystemStatusTags: true))
             {
@@ -47,10 +48,14 @@ namespace NationalInstruments.Skyline.TestMonitorClient.Tests
                 host.Reporter.InitializeForResult();
                 host.Start(socketIndex: 1, socketCount: 3);
                 host.Reporter.InitializeForResult();
+                var otherSystems = "other-system.TestMonitor.2.Status";
+                Broker.Tags.Tags[otherSystems] = new Tag { Path = otherSystems, Keywords = Broker.Tags.Tags[Path("2")].Keywords, Properties = Broker.Tags.Tags[Path("2")].Properties };
+                Broker.Tags.Values[otherSystems] = Broker.Tags.Values[Path("2")];
 
                 host.Start(socketIndex: -1, socketCount: 2);
 
                 Assert.Equal("Disabled", Value("2"));
+                Assert.Equal("PASSED", Broker.Tags.Values[otherSystems].Value.String);
                 Assert.Equal("RUNNING", Value("1"));
                 Assert.Equal("RUNNING", Value("0"));
                 Assert.False(Broker.Tags.Tags[Path("0")].Properties.ContainsKey("nitmTestSocketIndex"));
@@ -58,11 +63,12 @@ namespace NationalInstruments.Skyline.TestMonitorClient.Tests
         }
 
         [Fact]
-        public void WithTheOptionOffNoTagIsCreated()
+        public void WithTheOptionOffAtTheStartNoTagIsCreated()
         {
             using (var host = new Host())
             {
                 host.Start();
+                new OptionsDialogViewModel().SystemStatusTagsEnabled = true;
                 host.Report((Host.Step(1, "Main", "Passed"), 0));
 
                 Assert.Empty(Broker.Tags.Tags);
