@@ -35,11 +35,12 @@ namespace NationalInstruments.Skyline.TestMonitorClient
 
         public string UploadFile(string path)
         {
+            // Disposed after the message service, so no completion message can set it afterwards.
+            using (var fileCompleteWait = new AutoResetEvent(false))
             using (var messageService = new MessageService(Module))
             {
                 // Registered before any packet is sent so the completion message cannot arrive
                 // unobserved.
-                var fileCompleteWait = new AutoResetEvent(false);
                 var hasError = false;
                 messageService.RegisterCallback(
                     typeof(FileCompleteRoutedMessage),

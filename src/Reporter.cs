@@ -271,8 +271,9 @@ namespace NationalInstruments.Skyline.TestMonitorClient
                 // result.
                 try
                 {
-                    // The socket status manager is replaced for each new result and keeps the
-                    // result ID it is given here.
+                    // The socket status manager is replaced for each new result, the previous one
+                    // disposed, and keeps the result ID it is given here.
+                    _socketStatusManager?.Dispose();
                     _socketStatusManager = new SocketStatusManager(_resultId, _result, _systemName, StatusType.RUNNING);
                 }
                 catch (SkylineException e)
