@@ -152,7 +152,7 @@ namespace NationalInstruments.Skyline.TestMonitorClient
         }
 
         /// <summary>
-        /// Marks any stale tags as disabled by searching for the Socket Status tag and all nitmTestSocketIndex fields greater than or equal to nitmTestSocketCount
+        /// Marks any stale tags of the system as disabled by searching for the Socket Status tag and all nitmTestSocketIndex fields greater than or equal to nitmTestSocketCount
         /// </summary>
         /// <param name="systemId">The system whose tags may be disabled.</param>
         /// <param name="activeTestSocketsPropertyValue">The number of active test sockets, as text.</param>
