@@ -159,11 +159,7 @@ namespace NationalInstruments.Skyline.TestMonitorClient
         private void MarkStaleTagsAsDisabled(string systemId, string activeTestSocketsPropertyValue)
         {
             // The query filters only by keyword, so tags from every system that has the marker are
-            // returned; only those under this system's path prefix are disabled.
-            var systemTagPathPrefix = systemId
-                + TestMonitorClientConstants.StatusTagPathSeparator
-                + TestMonitorClientConstants.StatusTagPathTestMonitorIdentifier
-                + TestMonitorClientConstants.StatusTagPathSeparator;
+            // returned; only those at this system's path for their index are disabled.
             var staleTags = _tagIngestion.QueryTagsSynchronous(null, null, new List<string> { TestMonitorClientConstants.StatusTagKeywordIdentifier }, 0, 0, false);
             if (staleTags == null)
             {
@@ -185,7 +181,7 @@ namespace NationalInstruments.Skyline.TestMonitorClient
                 // A tag of this system is disabled only when both values parse and its index is at
                 // or above the count. With a count of 2, index 2 is disabled and indexes 0 and 1
                 // are left alone.
-                if (tag.Path.StartsWith(systemTagPathPrefix, StringComparison.Ordinal) &&
+                if (tag.Path == BuildSocketStatusTagPath(systemId, testSocketIndex) &&
                     int.TryParse(activeTestSocketsPropertyValue, out int activeTestSocketsInt) &&
                     int.TryParse(testSocketIndex, out testSocketIndexInt) &&
                     testSocketIndexInt >= activeTestSocketsInt)
