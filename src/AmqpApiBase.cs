@@ -15,7 +15,7 @@ namespace NationalInstruments.Skyline.TestMonitorClient
         {
             // Opens the shared bus connection, waiting up to 30000 ms, before the service, logger
             // and trace point that depend on it are created.
-            AmqpConnectionManager.Instance.OpenConnection(30000);
+            AmqpConnectionManager.Instance.OpenConnection(TestMonitorClientConstants.GlobalDefaultTimeoutMilliseconds);
             Service = new MessageService(serviceName);
             TraceLogger = CreateTraceLogger(Service);
             InfoPoint = TraceLogger.MakeTracePoint("Info");

@@ -346,9 +346,8 @@ namespace NationalInstruments.Skyline.TestMonitorClient
 
             var reportGroupIndex = 0;
             // Round-robin split into at most four groups; for example, reports 0..5 give groups
-            // {0,4}, {1,5}, {2}, {3}. The literal 4 stands where UploadThreadCount is meant, so
-            // both have to be kept equal by hand.
-            var reportGroups = _reports.GroupBy(report => reportGroupIndex++ % 4)
+            // {0,4}, {1,5}, {2}, {3}.
+            var reportGroups = _reports.GroupBy(report => reportGroupIndex++ % UploadThreadCount)
                 .Select(reportGroup => reportGroup.AsEnumerable());
 
             var threads = new List<Thread>();
