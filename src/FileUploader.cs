@@ -3,7 +3,6 @@ using System.IO;
 using System.Threading;
 using NationalInstruments.Skyline.MessageBus;
 using NationalInstruments.Skyline.FileIngestion.FileIngestionMessages;
-using System;
 
 namespace NationalInstruments.Skyline.TestMonitorClient
 {
@@ -44,11 +43,11 @@ namespace NationalInstruments.Skyline.TestMonitorClient
                 var hasError = false;
                 messageService.RegisterCallback(
                     typeof(FileCompleteRoutedMessage),
-                    new Action<GenericMessage>(message =>
+                    message =>
                     {
                         hasError = message.HasError;
                         fileCompleteWait.Set();
-                    }));
+                    });
 
                 var fileSendRequest = new FileSendRequest(new Dictionary<string, string>
                 {
@@ -57,7 +56,7 @@ namespace NationalInstruments.Skyline.TestMonitorClient
                 }, true);
 
                 var messageResponse = messageService.PublishSynchronousMessage(fileSendRequest, WaitTimeMilliseconds);
-                var fileSendResponse = FileIngestionFileIngestionMessagesMessageExtensions.ToFileSendResponse(messageResponse);
+                var fileSendResponse = messageResponse.ToFileSendResponse();
                 var fileIngestionId = fileSendResponse.Id;
 
                 using (var fileStream = new FileStream(path, FileMode.Open, FileAccess.Read))
@@ -85,7 +84,7 @@ namespace NationalInstruments.Skyline.TestMonitorClient
                         }
                         else
                         {
-                            messageService.PublishRoutedMessage((new FilePacketRoutedMessage(fileSendResponse, fileSendResponse.Id, i, false, buffer)), true);
+                            messageService.PublishRoutedMessage(new FilePacketRoutedMessage(fileSendResponse, fileSendResponse.Id, i, false, buffer), true);
                         }
                     }
 

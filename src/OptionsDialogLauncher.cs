@@ -73,7 +73,7 @@ namespace NationalInstruments.Skyline.TestMonitorClient
         {
             // WPF windows need an STA thread with their own dispatcher; Join blocks the caller
             // until the dialog closes.
-            var dialogThread = new Thread(new ThreadStart(() =>
+            var dialogThread = new Thread(() =>
             {
                 var dialog = new OptionsDialog();
                 dialog.Show();
@@ -83,7 +83,7 @@ namespace NationalInstruments.Skyline.TestMonitorClient
                 dialog.Closed += (s, e) => dialog.Dispatcher.InvokeShutdown();
 
                 Dispatcher.Run();
-            }));
+            });
             dialogThread.SetApartmentState(ApartmentState.STA);
             dialogThread.IsBackground = true;
             dialogThread.Start();

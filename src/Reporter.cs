@@ -354,7 +354,7 @@ namespace NationalInstruments.Skyline.TestMonitorClient
             foreach (var reportGroup in reportGroups)
             {
                 var reportFileUploader = new ReportFileUploader(reportGroup);
-                var reportThread = new Thread(new ThreadStart(reportFileUploader.Report));
+                var reportThread = new Thread(reportFileUploader.Report);
                 reportThread.Start();
                 threads.Add(reportThread);
             }
@@ -538,7 +538,7 @@ namespace NationalInstruments.Skyline.TestMonitorClient
             {
                 StepId = GetStepId(result).ToString(),
                 Name = result.GetFormattedValue("TS.StepName"),
-                ParentId = parentId < 1 ? (string)null : parentId.ToString(),
+                ParentId = parentId < 1 ? null : parentId.ToString(),
                 ResultId = _resultId,
                 StartedAt = _result.StartedAt.AddSeconds(result.GetValNumber("TS.StartTime")),
                 Status = new Status()

@@ -52,6 +52,6 @@ namespace NationalInstruments.Skyline.FileIngestion.FileIngestionMessages
 
     public static class FileIngestionFileIngestionMessagesMessageExtensions
     {
-        public static FileSendResponse ToFileSendResponse(GenericMessage message) => message as FileSendResponse;
+        public static FileSendResponse ToFileSendResponse(this GenericMessage message) => message as FileSendResponse;
     }
 }
