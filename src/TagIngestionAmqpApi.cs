@@ -37,8 +37,8 @@ namespace NationalInstruments.Skyline.TestMonitorClient
         public List<Tag> QueryTagsSynchronous(List<string> paths = null, Dictionary<string, string> properties = null, List<string> keywords = null, int skip = 0, int take = 0, bool allowStale = false)
         {
             var query = new TagInfoQueryTagsRequest(paths, properties, keywords, skip, take, allowStale);
-            var newMessage = Service.PublishSynchronousMessage(query);
-            var response = newMessage.ToTagInfoQueryTagsResponse();
+            var responseMessage = Service.PublishSynchronousMessage(query);
+            var response = responseMessage.ToTagInfoQueryTagsResponse();
 
             // A null response means the synchronous request got no reply.
             if (response != null && !response.HasError)

@@ -172,12 +172,12 @@ namespace NationalInstruments.Skyline.TestMonitorClient
 
             // Example: if A was created and B (child of A) and C (child of B) were deferred, this
             // returns [B, C] along with their held updates.
-            if (!_deferredCreationPool.TryGetValue(resolvingRequest.StepId, out var newPath))
+            if (!_deferredCreationPool.TryGetValue(resolvingRequest.StepId, out var deferredChildren))
             {
                 return;
             }
 
-            foreach (var request in newPath)
+            foreach (var request in deferredChildren)
             {
                 resolvedCreations.Add(request);
                 _createdSteps.Add(request.StepId);
